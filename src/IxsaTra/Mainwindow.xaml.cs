@@ -267,7 +267,7 @@ public partial class MainWindow : Window
                 }
                 else
                 {
-                    logger.Error("Couldn't get config from: ", BaseAddress);
+                    logger.Error("Couldn't get config from: {BaseAddress}", BaseAddress);
                 }
 
             }
