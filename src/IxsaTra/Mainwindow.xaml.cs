@@ -86,6 +86,7 @@ public partial class MainWindow : Window
                 System.Diagnostics.Trace.WriteLine("Another instance detected...");
                 logger.Information("Another instance detected... Closing this instance");
                 Close();
+                return;
             }
 
 
@@ -134,6 +135,7 @@ public partial class MainWindow : Window
                 Visible = true
             };
 
+            Closed += (sender, e) => notifyIcon.Dispose();
             notifyIcon.DoubleClick += new EventHandler(NotifyIcon_Click);
             notifyIcon.ContextMenuStrip = new ContextMenuStrip();
             notifyIcon.ContextMenuStrip.Items.Add("Open", null, NotifyIcon_Click);
@@ -222,13 +224,23 @@ public partial class MainWindow : Window
                     break;
             }
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             
 
-            var test = new { clientVersion = Assembly.GetEntryAssembly().GetName().Version.ToString().Remove(5) };
+            var test = new { clientVersion = Assembly.GetEntryAssembly().GetName().Version.ToString(3) };
 
-            var response = await httpClient.PostAsJsonAsync(BaseAddress,
-                test);
+            HttpResponseMessage response;
+            try
+            {
+                response = await httpClient.PostAsJsonAsync(BaseAddress,
+                    test);
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            {
+                // As on a failed status, nothing navigates and the loading screen stays.
+                logger.Error(ex, "Couldn't get config from: {BaseAddress}", BaseAddress);
+                return;
+            }
 
 
 
