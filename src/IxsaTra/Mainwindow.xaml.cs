@@ -260,8 +260,6 @@ public partial class MainWindow : Window
                     logger.Information("Configuration: " + $"{config.mainUrl} | {config.error.errorCode} | {config.errorUrl} | {config.error.errorMessage}");
 
 
-                    httpClient.Dispose();
-
                     if (config.error.errorCode != 0)
                     {
                         webView.Source = new Uri(config.errorUrl);
