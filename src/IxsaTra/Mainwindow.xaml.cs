@@ -136,7 +136,7 @@ public partial class MainWindow : Window
             };
 
             Closed += (sender, e) => notifyIcon.Dispose();
-            notifyIcon.DoubleClick += new EventHandler(NotifyIcon_Click);
+            notifyIcon.DoubleClick += NotifyIcon_Click;
             notifyIcon.ContextMenuStrip = new ContextMenuStrip();
             notifyIcon.ContextMenuStrip.Items.Add("Open", null, NotifyIcon_Click);
             notifyIcon.ContextMenuStrip.Items.Add("Quit", null, NotifyIconContextMenu_Click);
@@ -227,13 +227,11 @@ public partial class MainWindow : Window
             using var httpClient = new HttpClient();
             
 
-            var test = new { clientVersion = Assembly.GetEntryAssembly().GetName().Version.ToString(3) };
-
             HttpResponseMessage response;
             try
             {
                 response = await httpClient.PostAsJsonAsync(BaseAddress,
-                    test);
+                    new { clientVersion = Assembly.GetEntryAssembly().GetName().Version.ToString(3) });
             }
             catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
             {
