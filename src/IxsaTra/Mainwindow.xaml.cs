@@ -207,7 +207,7 @@ public partial class MainWindow : Window
             switch (mode)
             {
                 case "debug":
-                    BaseAddress = new Uri("https://settings.example/api/ClientViewBasicSetting?code=<FUNCTION_KEY>");
+                    BaseAddress = new Uri(httpEndpointProduction);
                     modeLabel.Text = "Debug";
                     break;
                 case "local":
@@ -219,7 +219,7 @@ public partial class MainWindow : Window
                     modeLabel.Text = "Development";
                     break;
                 default:
-                    BaseAddress = new Uri("https://settings.example/api/ClientViewBasicSetting?code=<FUNCTION_KEY>");
+                    BaseAddress = new Uri(httpEndpointProduction);
                     modeLabel.Text = "";
                     break;
             }
