@@ -245,22 +245,22 @@ public partial class MainWindow : Window
             // On a failed status nothing navigates, and the loading screen stays.
             if (response.IsSuccessStatusCode)
             {
-                var config = await response.Content.ReadFromJsonAsync<basicConfig>();
+                var basicConfig = await response.Content.ReadFromJsonAsync<basicConfig>();
 
-                if (config != null)
+                if (basicConfig != null)
                 {
 
-                    interop.setBasicConfig(config);
+                    interop.setBasicConfig(basicConfig);
 
                     // The response must carry an error object, because errorCode is read here
                     // without a null check.
-                    System.Diagnostics.Trace.WriteLine("Configuration: " + $"{config.mainUrl} | {config.error.errorCode} | {config.errorUrl} | {config.error.errorMessage}");
-                    logger.Information("Configuration: " + $"{config.mainUrl} | {config.error.errorCode} | {config.errorUrl} | {config.error.errorMessage}");
+                    System.Diagnostics.Trace.WriteLine("Configuration: " + $"{basicConfig.mainUrl} | {basicConfig.error.errorCode} | {basicConfig.errorUrl} | {basicConfig.error.errorMessage}");
+                    logger.Information("Configuration: " + $"{basicConfig.mainUrl} | {basicConfig.error.errorCode} | {basicConfig.errorUrl} | {basicConfig.error.errorMessage}");
 
 
-                    if (config.error.errorCode != 0)
+                    if (basicConfig.error.errorCode != 0)
                     {
-                        webView.Source = new Uri(config.errorUrl);
+                        webView.Source = new Uri(basicConfig.errorUrl);
                     }
                     else if (mode == "local")
                     {
@@ -268,7 +268,7 @@ public partial class MainWindow : Window
                     }
                     else
                     {
-                        webView.Source = new Uri(config.mainUrl);
+                        webView.Source = new Uri(basicConfig.mainUrl);
                     }
 
 
